@@ -9,6 +9,11 @@ namespace Mint.Hardware.PosTerminal.Ingenico.Implementations
     {
         private ECRCommXLib.BPOS1LibClass _bPOS1LibClass;
 
+        static IngenicoWindows()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         public IngenicoWindows()
         {
             _bPOS1LibClass = new ECRCommXLib.BPOS1LibClass();

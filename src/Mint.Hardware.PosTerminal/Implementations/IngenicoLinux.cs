@@ -4,9 +4,14 @@ using Mint.Hardware.PosTerminal.Ingenico.Interfaces;
 
 namespace Mint.Hardware.PosTerminal.Ingenico.Implementations
 {
-    class IngenicoLinux : IngenicoCppWrapper, IIngenicoWrapper, System.IDisposable
+    public class IngenicoLinux : IngenicoCppWrapper, IIngenicoWrapper, System.IDisposable
     {
         private const int MAX_STRING_SIZE = 1000;
+
+        static IngenicoLinux()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
 
         public Byte LastResult
         {
@@ -274,7 +279,7 @@ namespace Mint.Hardware.PosTerminal.Ingenico.Implementations
             {
                 byte[] curRecVer = new byte[MAX_STRING_SIZE];
                 get_Receipt(_o, curRecVer, MAX_STRING_SIZE);
-                return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, curRecVer));
+                return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, curRecVer)).TrimEnd('\0');
             }
         }
 
