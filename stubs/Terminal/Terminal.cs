@@ -66,6 +66,7 @@ namespace Mint.Hardware.PosTerminal.Stubs
         private readonly BlockingCollection<byte> _keys = new BlockingCollection<byte>();
         private readonly char[][] _display = Enumerable.Range(0, 4).Select(r => new string(' ', 20).ToCharArray()).ToArray();
         private readonly TcpListener _listener;
+        private TcpClient _link;
         private readonly string _pan, _expDate, _holder;
         private long _balance;
         private int _lastRrn;
@@ -96,7 +97,11 @@ namespace Mint.Hardware.PosTerminal.Stubs
 
         public void PressKey(byte key) => _keys.Add(key);
 
-        public void Dispose() => _listener.Stop();
+        public void Dispose()
+        {
+            _listener.Stop();
+            _link?.Dispose();
+        }
 
         public static void Main(string[] args)
         {
@@ -119,7 +124,7 @@ namespace Mint.Hardware.PosTerminal.Stubs
                 TcpClient client;
                 try
                 {
-                    client = _listener.AcceptTcpClient();
+                    client = _link = _listener.AcceptTcpClient();
                 }
                 catch (Exception ex) when (ex is SocketException || ex is InvalidOperationException)
                 {
@@ -144,7 +149,7 @@ namespace Mint.Hardware.PosTerminal.Stubs
                             stream.Write(EcrLine.Response(reply));
                         }
                     }
-                    catch (IOException)
+                    catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException || ex is NotSupportedException)
                     {
                     }
                 }

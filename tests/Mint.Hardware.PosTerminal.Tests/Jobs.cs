@@ -91,6 +91,12 @@ namespace Mint.Hardware.PosTerminal.Tests
             free.Stop();
             Pos.CommOpenTCP("127.0.0.1", port);
             Refused(ReturnCodes.ECRC_FAILEDTOCONNECT);
+            Pos.CommOpenTCP("127.0.0.1", Terminal.Port.ToString());
+            Terminal.Dispose();
+            Pos.Ping();
+            Refused(ReturnCodes.ECRC_DISCONNECTED);
+            Pos.Ping();
+            Refused(ReturnCodes.ECRC_NOTOPENED);
         }
 
         [Fact]
@@ -107,14 +113,15 @@ namespace Mint.Hardware.PosTerminal.Tests
         [Fact]
         public void J03_FindTheSerialPort()
         {
-            string path = Bridge();
-            SetCandidates(Path.Combine(Dir, "missing"), path);
+            string path = Bridge(), notAPort = Path.Combine(Dir, "ttyA");
+            File.WriteAllText(notAPort, "");
+            SetCandidates(notAPort, path);
             Pos.CommOpenAuto(115200);
             Done();
             Pos.CheckTerminal();
             Done();
             Pos.CommClose();
-            SetCandidates(Path.Combine(Dir, "missing"));
+            SetCandidates(notAPort, Path.Combine(Dir, "missing"));
             Pos.CommOpenAuto(115200);
             Refused(ReturnCodes.ECRC_FAILEDTOENUMETAREPORTS);
         }

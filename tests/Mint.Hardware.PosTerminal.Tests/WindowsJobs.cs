@@ -19,7 +19,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         protected override void SetCandidates(params string[] paths)
         {
             for (int port = 1; port <= 9; port++)
-                Environment.SetEnvironmentVariable("COM" + port, port / 2 < paths.Length && port % 2 == 1 ? paths[port / 2] : null);
+                Environment.SetEnvironmentVariable("COM" + port, port <= paths.Length ? paths[port - 1] : null);
         }
 
         [Theory]
