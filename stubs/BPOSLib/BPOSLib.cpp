@@ -121,6 +121,8 @@ static std::string convert(const std::string& text, const char* to, const char* 
     char* out = &converted[0];
     size_t inLeft = text.size(), outLeft = converted.size();
     iconv_t cd = iconv_open(to, from);
+    if (cd == (iconv_t)-1)
+        return text;
     iconv(cd, &in, &inLeft, &out, &outLeft);
     iconv_close(cd);
     converted.resize(converted.size() - outLeft);
