@@ -72,7 +72,7 @@ namespace Mint.Hardware.PosTerminal.Stubs
         private int _lastRrn;
         private Txn _waiting, _current;
         private bool _control;
-        private byte _statCode, _ecrStatus, _language, _macType;
+        private byte _statCode, _language, _macType;
         private string _statText = "", _app, _extraPrintData = "", _extraXml;
         private byte[] _dataFile;
 
@@ -168,9 +168,7 @@ namespace Mint.Hardware.PosTerminal.Stubs
                     case "ping":
                         return Done();
                     case "CheckTerminal":
-                        return Done().Add("TermStatus", TermStatus());
                     case "ExchangeStatuses":
-                        _ecrStatus = (byte)Number(0);
                         return Done().Add("TermStatus", TermStatus());
                     case "CheckConnection":
                         return Known(Number(0), out merchant) ? Done() : Refuse("Unknown merchant index");
