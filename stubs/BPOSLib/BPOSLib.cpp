@@ -1,6 +1,6 @@
 // Replaces the vendor's libBPOSLib.so (class CBPOSECRClient), which can't be had here: a small working client of the
-// stand-ins' ECR line protocol (../shared/PROTOCOL.md) over TCP or a serial line, with exactly the members that
-// IngenicoCppWrapper imports. On a real register the vendor's library takes its place.
+// stand-ins' ECR line protocol (README.md, "The stand-ins' ECR link") over TCP or a serial line, with exactly the
+// members that IngenicoCppWrapper imports. On a real register the vendor's library takes its place.
 // CommOpenAuto tries the ports that the variable BPOSLIB_PORTS names (glob patterns split by spaces),
 // by default "/dev/ttyACM* /dev/ttyUSB*".
 #include <cstdio>

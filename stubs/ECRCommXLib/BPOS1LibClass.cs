@@ -1,8 +1,8 @@
 // Replaces the vendor's ECRCommX COM interop assembly (ECRCommXLib), which can't be had or run here; on a Windows
 // register the vendor's interop takes its place. BPOS1LibClass has just the members IngenicoWindows calls and does
-// the link's work of ../shared/PROTOCOL.md: TCP, or the serial device that the variable COMn names (as Wine maps COM
-// ports), with a time-out on every answer. Text from the terminal (CP1251 bytes) becomes a string with the ANSI code
-// page of the current culture, as Windows makes it.
+// the client's work of the stand-ins' ECR link (README.md, "The stand-ins' ECR link"): TCP, or the serial device that
+// the variable COMn names (as Wine maps COM ports), with a time-out on every answer. Text from the terminal (CP1251
+// bytes) becomes a string with the ANSI code page of the current culture, as Windows makes it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,5 +1,6 @@
-// Part of the stand-ins, not the vendor's code: the stand-ins' own ECR line protocol (../shared/PROTOCOL.md),
-// shared by the ECRCommXLib replacement and the terminal stand-in (stubs/Terminal compiles this file too).
+// Part of the stand-ins, not the vendor's code: the stand-ins' own ECR line protocol
+// (README.md, "The stand-ins' ECR link"), shared by the ECRCommXLib replacement and the terminal stand-in
+// (stubs/Terminal compiles this file too).
 using System;
 using System.Collections.Generic;
 using System.Text;

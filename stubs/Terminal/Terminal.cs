@@ -1,6 +1,6 @@
 // A plain stand-in for the Ingenico payment terminal (a device these machines lack), not the vendor's firmware.
-// It listens on 127.0.0.1 and answers the stand-ins' ECR link (../shared/PROTOCOL.md), one link at a time;
-// its state lasts for the life of the process. The library's tests start it in-process.
+// It listens on 127.0.0.1 and answers the stand-ins' ECR link (README.md, "The stand-ins' ECR link"), one link at
+// a time; its state lasts for the life of the process. The library's tests start it in-process.
 //   dotnet run --project stubs/Terminal -- PORT [BALANCE [PAN [EXPDATE [HOLDER]]]]    (PORT 0: a free one)
 // A key pressed on the terminal is a digit typed on its console (then Enter); a test calls PressKey.
 // GetTxnDataByOrder counts from 1 over the open batches, merchant 0's first, in the order booked.

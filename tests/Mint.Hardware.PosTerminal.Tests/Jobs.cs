@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Mint.Hardware.PosTerminal.Tests
 {
-    /// <summary>Each job of ../shared/JOBS.md, written once and run through both implementations against the terminal stand-in</summary>
+    /// <summary>Each job the library serves, written once and run through both implementations against the terminal stand-in</summary>
     public abstract class Jobs : IDisposable
     {
         protected const long Balance = 1000000;
