@@ -1,8 +1,8 @@
 // Replaces the vendor's ECRCommX COM interop assembly (ECRCommXLib), which can't be had or run here; on a Windows
 // register the vendor's interop takes its place. BPOS1LibClass has just the members IngenicoWindows calls and does
 // the client's work of the stand-ins' ECR link (README.md, "The stand-ins' ECR link"): TCP, or the serial device that
-// the variable COMn names (as Wine maps COM ports), with a time-out on every answer. Text from the terminal (CP1251
-// bytes) becomes a string with the ANSI code page of the current culture, as Windows makes it.
+// the variable COMn names (as Wine maps COM ports), made raw at the baud rate, with a time-out on every answer. Text
+// from the terminal (CP1251 bytes) becomes a string with the ANSI code page of the current culture, as Windows makes it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -16,7 +16,7 @@ namespace ECRCommXLib
 {
     public class BPOS1LibClass
     {
-        private const int AnswerTimeout = 10000;
+        private const int AnswerTimeout = 10000, TCSANOW = 0;
         private const byte ECRC_OK = 0, ECRC_FAILEDTOOPENPORT = 2, ECRC_FAILEDTOENUMETAREPORTS = 3, ECRC_FAILEDTOCONNECT = 4,
             ECRC_NOTOPENED = 5, ECRC_DISCONNECTED = 11, ECRC_RECVTIMEOUT = 12, ECRC_READ_FILE = 15;
 
@@ -36,6 +36,19 @@ namespace ECRCommXLib
 
         [DllImport("libc", SetLastError = true)]
         private static extern int poll(ref PollFd fd, nuint count, int timeout);
+
+        // The line's settings (struct termios) live in a buffer larger than any libc's struct
+        [DllImport("libc")]
+        private static extern int tcgetattr(int fd, [In, Out] byte[] settings);
+
+        [DllImport("libc")]
+        private static extern void cfmakeraw([In, Out] byte[] settings);
+
+        [DllImport("libc")]
+        private static extern int cfsetspeed([In, Out] byte[] settings, uint speed);
+
+        [DllImport("libc")]
+        private static extern int tcsetattr(int fd, int optionalActions, byte[] settings);
 
         public byte LastResult => (byte)Number("LastResult");
         public byte LastErrorCode => (byte)Number("LastErrorCode");
@@ -117,6 +130,15 @@ namespace ECRCommXLib
             {
                 var tty = new FileStream(device, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 0);
                 var fd = new PollFd { Fd = (int)tty.SafeFileHandle.DangerousGetHandle(), Events = 1 };
+                var settings = new byte[256];
+                if (tcgetattr(fd.Fd, settings) != 0)
+                {
+                    tty.Dispose();
+                    throw new IOException(device + " is not a serial line");
+                }
+                cfmakeraw(settings);
+                cfsetspeed(settings, (uint)baudRate);
+                tcsetattr(fd.Fd, TCSANOW, settings);
                 _link = tty;
                 _readable = ms => poll(ref fd, 1, ms) > 0;
                 SetResult(ECRC_OK, "");

@@ -58,7 +58,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         {
             Pos.CommClose();
             string path = Path.Combine(Dir, "ttyB");
-            _socat = Process.Start("socat", $"pty,raw,echo=0,link={path} tcp:127.0.0.1:{Terminal.Port}");
+            _socat = Process.Start("socat", $"pty,link={path} tcp:127.0.0.1:{Terminal.Port}");
             for (int i = 0; i < 100 && !File.Exists(path); i++)
                 Thread.Sleep(50);
             return path;
@@ -107,6 +107,9 @@ namespace Mint.Hardware.PosTerminal.Tests
             Buy(1550);
             Assert.Equal(Balance - 1550, Terminal.CardBalance);
             OpenSerial(Path.Combine(Dir, "missing"));
+            Refused(ReturnCodes.ECRC_FAILEDTOOPENPORT);
+            File.WriteAllText(Path.Combine(Dir, "file"), "");
+            OpenSerial(Path.Combine(Dir, "file"));
             Refused(ReturnCodes.ECRC_FAILEDTOOPENPORT);
         }
 
