@@ -97,6 +97,9 @@ namespace Mint.Hardware.PosTerminal.Tests
             Refused(ReturnCodes.ECRC_DISCONNECTED);
             Pos.Ping();
             Refused(ReturnCodes.ECRC_NOTOPENED);
+            var disposedTwice = Create();
+            disposedTwice.Dispose();
+            disposedTwice.Dispose();
         }
 
         [Fact]

@@ -324,6 +324,13 @@ namespace Mint.Hardware.PosTerminal.Ingenico.Implementations
 
         public IngenicoCppWrapper() { this._o = create(); }
 
-        public void Dispose() { destroy(this._o); }
+        public void Dispose()
+        {
+            if (this._o != System.IntPtr.Zero)
+            {
+                destroy(this._o);
+                this._o = System.IntPtr.Zero;
+            }
+        }
     }
 }
