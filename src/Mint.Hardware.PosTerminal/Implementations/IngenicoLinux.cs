@@ -277,9 +277,9 @@ namespace Mint.Hardware.PosTerminal.Ingenico.Implementations
         {
             get
             {
-                byte[] curRecVer = new byte[MAX_STRING_SIZE];
-                get_Receipt(_o, curRecVer, MAX_STRING_SIZE);
-                return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, curRecVer)).TrimEnd('\0');
+                byte[] receiptBytes = new byte[MAX_STRING_SIZE];
+                get_Receipt(_o, receiptBytes, MAX_STRING_SIZE);
+                return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, receiptBytes)).TrimEnd('\0');
             }
         }
 

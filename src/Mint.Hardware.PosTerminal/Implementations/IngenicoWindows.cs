@@ -68,9 +68,9 @@ namespace Mint.Hardware.PosTerminal.Ingenico.Implementations
                     if (notFormatted)
                         return lastErrorDescription;
 
-                    byte[] utf1251Bytes = Encoding.GetEncoding(1252).GetBytes(lastErrorDescription);
+                    byte[] cp1251Bytes = Encoding.GetEncoding(1252).GetBytes(lastErrorDescription);
 
-                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, utf1251Bytes));
+                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, cp1251Bytes));
                 }
             }
         }
@@ -92,9 +92,9 @@ namespace Mint.Hardware.PosTerminal.Ingenico.Implementations
                     if (notFormatted)
                         return lastStatMsgDescription;
 
-                    byte[] utf1251Bytes = Encoding.GetEncoding(1252).GetBytes(lastStatMsgDescription);
+                    byte[] cp1251Bytes = Encoding.GetEncoding(1252).GetBytes(lastStatMsgDescription);
 
-                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, utf1251Bytes));
+                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, cp1251Bytes));
                 }
             }
         }
@@ -126,9 +126,9 @@ namespace Mint.Hardware.PosTerminal.Ingenico.Implementations
                     if (notFormatted)
                         return cardholder;
 
-                    byte[] utf1251Bytes = Encoding.GetEncoding(1252).GetBytes(cardholder);
+                    byte[] cp1251Bytes = Encoding.GetEncoding(1252).GetBytes(cardholder);
 
-                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, utf1251Bytes));
+                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, cp1251Bytes));
                 }
             }
         }
@@ -148,9 +148,9 @@ namespace Mint.Hardware.PosTerminal.Ingenico.Implementations
                     if (notFormatted)
                         return issuerName;
 
-                    byte[] utf1251Bytes = Encoding.GetEncoding(1252).GetBytes(issuerName);
+                    byte[] cp1251Bytes = Encoding.GetEncoding(1252).GetBytes(issuerName);
 
-                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, utf1251Bytes));
+                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, cp1251Bytes));
                 }
             }
         }
@@ -173,9 +173,9 @@ namespace Mint.Hardware.PosTerminal.Ingenico.Implementations
                     if (notFormatted)
                         return _bPOS1LibClass.Receipt;
 
-                    byte[] utf1251Bytes = Encoding.GetEncoding(1252).GetBytes(_bPOS1LibClass.Receipt);
+                    byte[] cp1251Bytes = Encoding.GetEncoding(1252).GetBytes(_bPOS1LibClass.Receipt);
 
-                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, utf1251Bytes));
+                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, cp1251Bytes));
                 }
             }
         }
@@ -205,9 +205,9 @@ namespace Mint.Hardware.PosTerminal.Ingenico.Implementations
                     if (notFormatted)
                         return track3;
 
-                    byte[] utf1251Bytes = Encoding.GetEncoding(1252).GetBytes(track3);
+                    byte[] cp1251Bytes = Encoding.GetEncoding(1252).GetBytes(track3);
 
-                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, utf1251Bytes));
+                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, cp1251Bytes));
                 }
             }
         }
@@ -229,9 +229,9 @@ namespace Mint.Hardware.PosTerminal.Ingenico.Implementations
                     if (notFormatted)
                         return currency;
 
-                    byte[] utf1251Bytes = Encoding.GetEncoding(1252).GetBytes(currency);
+                    byte[] cp1251Bytes = Encoding.GetEncoding(1252).GetBytes(currency);
 
-                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, utf1251Bytes));
+                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, cp1251Bytes));
                 }
             }
         }
@@ -255,9 +255,9 @@ namespace Mint.Hardware.PosTerminal.Ingenico.Implementations
                     if (notFormatted)
                         return addData;
 
-                    byte[] utf1251Bytes = Encoding.GetEncoding(1252).GetBytes(addData);
+                    byte[] cp1251Bytes = Encoding.GetEncoding(1252).GetBytes(addData);
 
-                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, utf1251Bytes));
+                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, cp1251Bytes));
                 }
             }
         }
@@ -275,9 +275,9 @@ namespace Mint.Hardware.PosTerminal.Ingenico.Implementations
                 }
                 else
                 {
-                    byte[] utf1251Bytes = Encoding.GetEncoding(1252).GetBytes(discountName);
+                    byte[] cp1251Bytes = Encoding.GetEncoding(1252).GetBytes(discountName);
 
-                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, utf1251Bytes));
+                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, cp1251Bytes));
                 }
             }
         }
@@ -293,9 +293,9 @@ namespace Mint.Hardware.PosTerminal.Ingenico.Implementations
                 }
                 else
                 {
-                    byte[] utf1251Bytes = Encoding.GetEncoding(1252).GetBytes(ecrDataTM);
+                    byte[] cp1251Bytes = Encoding.GetEncoding(1252).GetBytes(ecrDataTM);
 
-                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, utf1251Bytes));
+                    return Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding(1251), Encoding.UTF8, cp1251Bytes));
                 }
             }
         }
