@@ -12,7 +12,7 @@ using Xunit;
 namespace Mint.Hardware.PosTerminal.Tests
 {
     /// <summary>Each job the library serves, written once and run through both implementations against the terminal stand-in</summary>
-    public abstract class Jobs : IDisposable
+    public abstract class IngenicoWrapperTests : IDisposable
     {
         protected const long Balance = 1000000;
         protected readonly Terminal Terminal = new Terminal(0, Balance);
@@ -20,7 +20,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         protected readonly string Dir = Directory.CreateTempSubdirectory("pos").FullName;
         private Process _socat;
 
-        protected Jobs()
+        protected IngenicoWrapperTests()
         {
             Pos = Create();
             Pos.CommOpenTCP("127.0.0.1", Terminal.Port.ToString());
@@ -75,7 +75,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J01_LinkOverTcp()
+        public void LinkOverTcp()
         {
             Pos.Ping();
             Done();
@@ -103,7 +103,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J02_LinkOverSerialLine()
+        public void LinkOverSerialLine()
         {
             OpenSerial(Bridge());
             Done();
@@ -117,7 +117,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J03_FindTheSerialPort()
+        public void FindTheSerialPort()
         {
             string path = Bridge(), notAPort = Path.Combine(Dir, "ttyA");
             File.WriteAllText(notAPort, "");
@@ -133,7 +133,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J04_CheckTheLinks()
+        public void CheckTheLinks()
         {
             Pos.Ping();
             Done();
@@ -147,7 +147,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J05_CardPayment()
+        public void CardPayment()
         {
             Pos.Purchase(1550, 50, 0);
             Done();
@@ -181,7 +181,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J06_Refund()
+        public void Refund()
         {
             var (_, rrn) = Buy(1000);
             Pos.Refund(400, 0, 0, rrn);
@@ -195,7 +195,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J07_Void()
+        public void Void()
         {
             var (invoice, _) = Buy(1000);
             Buy(300);
@@ -211,7 +211,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J08_Completion()
+        public void Completion()
         {
             var (invoice, rrn) = Buy(1000);
             Pos.Completion(0, 800, rrn, invoice);
@@ -224,7 +224,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J09_CashAndAccount()
+        public void CashAndAccount()
         {
             Pos.CashAdvance(0, 300, "980", 0);
             Done();
@@ -238,7 +238,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J10_ServicePayment()
+        public void ServicePayment()
         {
             Pos.PurchaseService(0, 700, "account=12345;service=gas");
             Done();
@@ -251,7 +251,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J11_ReadAndIdentifyACard()
+        public void ReadAndIdentifyACard()
         {
             Pos.IdentifyCard(0, "980", 0);
             Done();
@@ -268,7 +268,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J12_BatchTotalsAndSettlement()
+        public void BatchTotalsAndSettlement()
         {
             Buy(1000);
             Buy(500);
@@ -292,7 +292,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J13_JournalLookUp()
+        public void JournalLookUp()
         {
             Buy(1000);
             var (invoice, _) = Buy(2500, 1);
@@ -309,7 +309,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J14_Receipts()
+        public void Receipts()
         {
             Pos.SetExtraPrintData("Дякуємо за покупку");
             Done();
@@ -328,7 +328,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J15_TerminalScreenAndKeys()
+        public void TerminalScreenAndKeys()
         {
             Pos.SetLine(0, 0, "TOTAL", 0);
             Refused();
@@ -352,7 +352,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J16_TerminalInformation()
+        public void TerminalInformation()
         {
             Pos.POSGetInfo();
             Done();
@@ -361,7 +361,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J17_AppsScenariosAndExtendedTransaction()
+        public void AppsScenariosAndExtendedTransaction()
         {
             Pos.SelectApp("LOYALTY", 1);
             Done();
@@ -386,7 +386,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J18_Files()
+        public void Files()
         {
             string file = Path.Combine(Dir, "data.txt");
             File.WriteAllText(file, "tariff=1\nlimit=5000");
@@ -400,7 +400,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J19_SessionSettings()
+        public void SessionSettings()
         {
             Pos.SetErrorLang(2);
             Done();
@@ -417,7 +417,7 @@ namespace Mint.Hardware.PosTerminal.Tests
         }
 
         [Fact]
-        public void J20_StatusAndErrors()
+        public void StatusAndErrors()
         {
             Pos.Purchase(0, 0, 0);
             Refused();

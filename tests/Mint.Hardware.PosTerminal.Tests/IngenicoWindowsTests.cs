@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Mint.Hardware.PosTerminal.Tests
 {
-    public class WindowsJobs : Jobs
+    public class IngenicoWindowsTests : IngenicoWrapperTests
     {
         protected override IIngenicoWrapper Create() => new IngenicoWindows();
 

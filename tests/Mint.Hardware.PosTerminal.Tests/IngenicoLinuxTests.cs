@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Mint.Hardware.PosTerminal.Tests
 {
-    public class LinuxJobs : Jobs
+    public class IngenicoLinuxTests : IngenicoWrapperTests
     {
         [DllImport("libc")]
         private static extern int setenv(string name, string value, int overwrite);
